@@ -1,0 +1,9 @@
+// Stand-in for the front application's API (see README).
+using Resto.Front.Api.Data.Common;
+
+namespace Resto.Front.Api.Data.ProductStocks
+{
+    public class ProductStocksList : Entity
+    {
+    }
+}
