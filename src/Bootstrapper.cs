@@ -23,7 +23,8 @@ namespace Plugin.App
             builder.RegisterInstance(operationService).ExternallyOwned();
             builder.RegisterInstance(pluginIntegrationService).ExternallyOwned();
             builder.RegisterInstance(new LoggerConfiguration().WriteTo.File(logPath).CreateLogger()).As<ILogger>();
-            builder.Register(_ => new CachingService()).As<IAppCache>().SingleInstance();
+            // Each entity's last saved state stays cached, so a change long after the one before still has its difference.
+            builder.Register(_ => new CachingService { DefaultCachePolicy = new CacheDefaults { DefaultCacheDurationSeconds = int.MaxValue } }).As<IAppCache>().SingleInstance();
 
             var handlers = typeof(Bootstrapper).Assembly.GetTypes()
                 .Where(type => typeof(IEventsHandler).IsAssignableFrom(type) && type.IsDefined(typeof(PrecreationAttribute), false));

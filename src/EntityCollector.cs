@@ -36,6 +36,8 @@ namespace Plugin.App.EventsHandlers
         private readonly IPluginIntegrationService _pluginIntegrationService;
         private readonly ILogger _logger;
         private readonly IAppCache _appCache;  
+        private readonly object _saveLock = new object();
+        private System.Threading.Tasks.Task _lastSave = System.Threading.Tasks.Task.CompletedTask;
         public EntityCollector(INotificationService notificationService, IPluginIntegrationService pluginIntegrationService, IOperationService operationService, ILogger logger, IAppCache appCache)
         {
             _notificationService = notificationService;
@@ -101,10 +103,10 @@ namespace Plugin.App.EventsHandlers
                 }),
                 _notificationService.RestaurantChanged.Subscribe(item =>
                 {
-                    // The restaurant name is used as both the folder name and the cache key. A
-                    // name with characters not allowed in paths makes the save fail, and the error
-                    // is only logged.
-                    ObjectSave(item.Name, item, item.Name);
+                    // The restaurant name is used as both the folder name and the cache key, with
+                    // each character not allowed in file names replaced by "_".
+                    var name = item.Name == null ? null : string.Join("_", item.Name.Split(Path.GetInvalidFileNameChars()));
+                    ObjectSave(name, item, name);
                 }),
                 _notificationService.ReserveChanged.Select(item => item.Entity).Subscribe(item =>
                 {
@@ -216,80 +218,84 @@ namespace Plugin.App.EventsHandlers
 
         private void ObjectSave(string id, object entity, string prefix)
         {
-            // The save runs on the thread pool, so the notification callback returns before
-            // anything is written. Errors from here on are only logged, never passed back to the
-            // caller.
-            System.Threading.Tasks.Task.Run(() =>
+            // The saves run on the thread pool one after another, in the order of the notifications,
+            // so each difference is taken from the state saved just before it. The notification
+            // callback returns before anything is written. Errors from here on are only logged, never
+            // passed back to the caller.
+            lock (_saveLock)
             {
-                try
+                _lastSave = _lastSave.ContinueWith(previous =>
                 {
-                    // The runtime class name is used, which may not match the API interface name
-                    // of the entity.
-                    var type = entity.GetType().Name;
-                    var ticks = DateTime.Now.Ticks;
-
-                    // The cache holds the last saved JSON for each runtime type name and id. On
-                    // the first save of a key it is seeded with the current state, so the first
-                    // difference compares that state with itself.
-                    JToken LastSateJson = JToken.Parse(_appCache.GetOrAdd($"last json {type} {id}", _ => entity.ToJson(Formatting.Indented)));
-                    string newJson = entity.ToJson(Formatting.Indented);
-                    JToken NewSateJson = JToken.Parse(newJson);
-
-                    // This must stay after the read above. Storing the new JSON first would make
-                    // every difference compare the new state with itself.
-                    _appCache.Add($"last json {type} {id}", newJson);
-
-
-                    var differences = new JsonDiffPatch().Diff(LastSateJson, NewSateJson);
-                    var diffJson = ((object)differences).ToJson(Formatting.Indented);
-
-                    var changesDirPath = Path.Combine(_pluginIntegrationService.GetDataStorageDirectoryPath(), "Changes");
-                    var typeDirPath = Path.Combine(changesDirPath, type);
-                    var dateDirPath = Path.Combine(typeDirPath, DateTime.Now.ToString("dd.MM.yyyy"));
-                    // A null id puts States and Differences directly under the date folder.
-                    var idDirPath = Path.Combine(dateDirPath, id ?? "");
-                    var statesDirPath = Path.Combine(idDirPath, "States");
-                    var differencesDirPath = Path.Combine(idDirPath, "Differences");
-                    // The state and the difference share one file name in sibling folders, so they
-                    // can be matched by name. The layout is
-                    // Changes\{type}\{dd.MM.yyyy}\{id}\States\{prefix} {ticks}.json; for prefix
-                    // "12" that gives "12 {ticks}.json".
-                    var statePath = Path.Combine(statesDirPath, $"{prefix} {ticks}.json");
-                    var diffPath = Path.Combine(differencesDirPath, $"{prefix} {ticks}.json");
-
-                    if (!Directory.Exists(changesDirPath))
+                    try
                     {
-                        Directory.CreateDirectory(changesDirPath);
-                    }
-                    if (!Directory.Exists(typeDirPath))
-                    {
-                        Directory.CreateDirectory(typeDirPath);
-                    }
-                    if (!Directory.Exists(dateDirPath))
-                    {
-                        Directory.CreateDirectory(dateDirPath);
-                    }
-                    if (!Directory.Exists(idDirPath))
-                    {
-                        Directory.CreateDirectory(idDirPath);
-                    }
-                    if (!Directory.Exists(statesDirPath))
-                    {
-                        Directory.CreateDirectory(statesDirPath);
-                    }
-                    if (!Directory.Exists(differencesDirPath))
-                    {
-                        Directory.CreateDirectory(differencesDirPath);
-                    }
+                        // The runtime class name is used, which may not match the API interface name
+                        // of the entity.
+                        var type = entity.GetType().Name;
+                        var ticks = DateTime.Now.Ticks;
 
-                    File.WriteAllText(statePath, newJson);
-                    File.WriteAllText(diffPath, diffJson);
-                }
-                catch (Exception exception)
-                {
-                    _logger.Error(exception, exception.Message);
-                }
-            });
+                        // The cache holds the last saved JSON for each runtime type name and id. On
+                        // the first save of a key it is seeded with the current state, so the first
+                        // difference compares that state with itself.
+                        JToken LastSateJson = JToken.Parse(_appCache.GetOrAdd($"last json {type} {id}", _ => entity.ToJson(Formatting.Indented)));
+                        string newJson = entity.ToJson(Formatting.Indented);
+                        JToken NewSateJson = JToken.Parse(newJson);
+
+                        // This must stay after the read above. Storing the new JSON first would make
+                        // every difference compare the new state with itself.
+                        _appCache.Add($"last json {type} {id}", newJson);
+
+
+                        var differences = new JsonDiffPatch().Diff(LastSateJson, NewSateJson);
+                        var diffJson = ((object)differences).ToJson(Formatting.Indented);
+
+                        var changesDirPath = Path.Combine(_pluginIntegrationService.GetDataStorageDirectoryPath(), "Changes");
+                        var typeDirPath = Path.Combine(changesDirPath, type);
+                        var dateDirPath = Path.Combine(typeDirPath, DateTime.Now.ToString("dd.MM.yyyy"));
+                        // A null id puts States and Differences directly under the date folder.
+                        var idDirPath = Path.Combine(dateDirPath, id ?? "");
+                        var statesDirPath = Path.Combine(idDirPath, "States");
+                        var differencesDirPath = Path.Combine(idDirPath, "Differences");
+                        // The state and the difference share one file name in sibling folders, so they
+                        // can be matched by name. The layout is
+                        // Changes\{type}\{dd.MM.yyyy}\{id}\States\{prefix} {ticks}.json; for prefix
+                        // "12" that gives "12 {ticks}.json".
+                        var statePath = Path.Combine(statesDirPath, $"{prefix} {ticks}.json");
+                        var diffPath = Path.Combine(differencesDirPath, $"{prefix} {ticks}.json");
+
+                        if (!Directory.Exists(changesDirPath))
+                        {
+                            Directory.CreateDirectory(changesDirPath);
+                        }
+                        if (!Directory.Exists(typeDirPath))
+                        {
+                            Directory.CreateDirectory(typeDirPath);
+                        }
+                        if (!Directory.Exists(dateDirPath))
+                        {
+                            Directory.CreateDirectory(dateDirPath);
+                        }
+                        if (!Directory.Exists(idDirPath))
+                        {
+                            Directory.CreateDirectory(idDirPath);
+                        }
+                        if (!Directory.Exists(statesDirPath))
+                        {
+                            Directory.CreateDirectory(statesDirPath);
+                        }
+                        if (!Directory.Exists(differencesDirPath))
+                        {
+                            Directory.CreateDirectory(differencesDirPath);
+                        }
+
+                        File.WriteAllText(statePath, newJson);
+                        File.WriteAllText(diffPath, diffJson);
+                    }
+                    catch (Exception exception)
+                    {
+                        _logger.Error(exception, exception.Message);
+                    }
+                }, System.Threading.Tasks.TaskScheduler.Default);
+            }
         }
 
         private void EntitySave(IEntity entity, string prefix)

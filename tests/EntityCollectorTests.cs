@@ -71,7 +71,9 @@ namespace Plugin.Tests
         [Fact]
         public void FailedSaveIsOnlyLogged()
         {
-            _front.Raise("RestaurantChanged", "{\"Name\":\"Bad\\u0000Name\"}");
+            Directory.CreateDirectory(Path.Combine(_data, "Changes"));
+            File.WriteAllText(Path.Combine(_data, "Changes", "Restaurant"), "");
+            _front.Raise("RestaurantChanged", "{\"Name\":\"Harbour Cafe\"}");
             _front.Raise("ScreenChanged", "{\"Name\":\"Order editor\"}");
 
             Files($"Screen/{Today}/screen/States", 1);
