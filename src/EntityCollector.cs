@@ -236,16 +236,16 @@ namespace Plugin.App.EventsHandlers
                         // The cache holds the last saved JSON for each runtime type name and id. On
                         // the first save of a key it is seeded with the current state, so the first
                         // difference compares that state with itself.
-                        JToken LastSateJson = JToken.Parse(_appCache.GetOrAdd($"last json {type} {id}", _ => entity.ToJson(Formatting.Indented)));
+                        JToken lastStateJson = JToken.Parse(_appCache.GetOrAdd($"last json {type} {id}", _ => entity.ToJson(Formatting.Indented)));
                         string newJson = entity.ToJson(Formatting.Indented);
-                        JToken NewSateJson = JToken.Parse(newJson);
+                        JToken newStateJson = JToken.Parse(newJson);
 
                         // This must stay after the read above. Storing the new JSON first would make
                         // every difference compare the new state with itself.
                         _appCache.Add($"last json {type} {id}", newJson);
 
 
-                        var differences = new JsonDiffPatch().Diff(LastSateJson, NewSateJson);
+                        var differences = new JsonDiffPatch().Diff(lastStateJson, newStateJson);
                         var diffJson = ((object)differences).ToJson(Formatting.Indented);
 
                         var changesDirPath = Path.Combine(_pluginIntegrationService.GetDataStorageDirectoryPath(), "Changes");
