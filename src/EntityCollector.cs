@@ -46,7 +46,7 @@ namespace Plugin.App.EventsHandlers
             _appCache = appCache;
 
             // All subscriptions are gathered here so that Dispose can end them with one call.
-            var _ = new System.Reactive.Disposables.CompositeDisposable
+            _subscription = new System.Reactive.Disposables.CompositeDisposable
             {
                 _notificationService.OrderChanged.Select(item => item.Entity).Subscribe(item =>
                 {
@@ -212,8 +212,6 @@ namespace Plugin.App.EventsHandlers
                     EntitySave(item, item.Id.ToString());
                 })
             };
-
-            _subscription = _;
         }
 
         private void ObjectSave(string id, object entity, string prefix)
@@ -246,7 +244,7 @@ namespace Plugin.App.EventsHandlers
 
 
                         var differences = new JsonDiffPatch().Diff(lastStateJson, newStateJson);
-                        var diffJson = ((object)differences).ToJson(Formatting.Indented);
+                        var diffJson = differences.ToJson(Formatting.Indented);
 
                         var changesDirPath = Path.Combine(_pluginIntegrationService.GetDataStorageDirectoryPath(), "Changes");
                         var typeDirPath = Path.Combine(changesDirPath, type);
